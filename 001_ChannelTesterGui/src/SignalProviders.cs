@@ -1,0 +1,137 @@
+using NAudio.Wave;
+
+namespace ChannelTesterGui;
+
+internal sealed class Float32SignalProvider : SignalProviderBase
+{
+    public Float32SignalProvider(
+        WaveFormat exactFormat,
+        IReadOnlyCollection<int> targetChannels,
+        float startFrequencyHz,
+        float endFrequencyHz,
+        float gain,
+        int durationMs,
+        SignalType signalType,
+        bool logarithmicSweep)
+        : base(exactFormat, targetChannels, startFrequencyHz, endFrequencyHz, gain, durationMs, signalType, logarithmicSweep)
+    {
+        if (exactFormat.BitsPerSample != 32)
+        {
+            throw new NotSupportedException("Float32 mode expects a 32-bit device mix format.");
+        }
+    }
+
+    protected override void WriteSample(byte[] buffer, ref int index, float value)
+    {
+        var bytes = BitConverter.GetBytes(value);
+        buffer[index++] = bytes[0];
+        buffer[index++] = bytes[1];
+        buffer[index++] = bytes[2];
+        buffer[index++] = bytes[3];
+    }
+}
+
+internal sealed class Pcm32SignalProvider : SignalProviderBase
+{
+    public Pcm32SignalProvider(
+        WaveFormat exactFormat,
+        IReadOnlyCollection<int> targetChannels,
+        float startFrequencyHz,
+        float endFrequencyHz,
+        float gain,
+        int durationMs,
+        SignalType signalType,
+        bool logarithmicSweep)
+        : base(exactFormat, targetChannels, startFrequencyHz, endFrequencyHz, gain, durationMs, signalType, logarithmicSweep)
+    {
+        if (exactFormat.BitsPerSample != 32)
+        {
+            throw new NotSupportedException("PCM32 mode expects a 32-bit device mix format.");
+        }
+    }
+
+    protected override void WriteSample(byte[] buffer, ref int index, float value)
+    {
+        var sample = (int)(Math.Clamp(value, -1f, 1f) * (double)int.MaxValue);
+        var bytes = BitConverter.GetBytes(sample);
+        buffer[index++] = bytes[0];
+        buffer[index++] = bytes[1];
+        buffer[index++] = bytes[2];
+        buffer[index++] = bytes[3];
+    }
+}
+
+internal sealed class Pcm24SignalProvider : SignalProviderBase
+{
+    private readonly WaveFormat pcm24Format;
+
+    public Pcm24SignalProvider(
+        int sampleRate,
+        int channels,
+        IReadOnlyCollection<int> targetChannels,
+        float startFrequencyHz,
+        float endFrequencyHz,
+        float gain,
+        int durationMs,
+        SignalType signalType,
+        bool logarithmicSweep)
+        : base(new WaveFormat(sampleRate, 24, channels), targetChannels, startFrequencyHz, endFrequencyHz, gain, durationMs, signalType, logarithmicSweep)
+    {
+        pcm24Format = new WaveFormat(sampleRate, 24, channels);
+    }
+
+    public new WaveFormat WaveFormat => pcm24Format;
+
+    protected override void WriteSample(byte[] buffer, ref int index, float value)
+    {
+        var sample = (int)(Math.Clamp(value, -1f, 1f) * 8_388_607f);
+        buffer[index++] = (byte)(sample & 0xFF);
+        buffer[index++] = (byte)((sample >> 8) & 0xFF);
+        buffer[index++] = (byte)((sample >> 16) & 0xFF);
+    }
+}
+
+internal sealed class Pcm16SignalProvider : SignalProviderBase
+{
+    private readonly WaveFormat pcm16Format;
+
+    public Pcm16SignalProvider(
+        int sampleRate,
+        int channels,
+        IReadOnlyCollection<int> targetChannels,
+        float startFrequencyHz,
+        float endFrequencyHz,
+        float gain,
+        int durationMs,
+        SignalType signalType,
+        bool logarithmicSweep)
+        : base(new WaveFormat(sampleRate, 16, channels), targetChannels, startFrequencyHz, endFrequencyHz, gain, durationMs, signalType, logarithmicSweep)
+    {
+        pcm16Format = new WaveFormat(sampleRate, 16, channels);
+    }
+
+    public new WaveFormat WaveFormat => pcm16Format;
+
+    protected override void WriteSample(byte[] buffer, ref int index, float value)
+    {
+        var sample = (short)(Math.Clamp(value, -1f, 1f) * 32767f);
+        var bytes = BitConverter.GetBytes(sample);
+        buffer[index++] = bytes[0];
+        buffer[index++] = bytes[1];
+    }
+}
+
+internal enum SignalType
+{
+    PinkNoise,
+    Sine
+}
+
+internal enum PlaybackMode
+{
+    Auto,
+    Float32,
+    Pcm32,
+    Pcm24,
+    Pcm16
+}
