@@ -2,6 +2,20 @@ using NAudio.Wave;
 
 namespace ChannelTesterGui;
 
+internal abstract class WhooshSweepProviderBase(
+    WaveFormat exactFormat,
+    IReadOnlyList<int> routeChannels,
+    float gain,
+    int durationMs)
+    : SignalProviderBase(exactFormat, routeChannels, 0, 0, gain, durationMs, SignalType.PinkNoise, false)
+{
+    protected override float Weight(int channel, double progress)
+    {
+        var position = progress * (routeChannels.Count - 1);
+        return (float)routeChannels.Select((route, index) => route == channel ? Math.Sin(Math.Max(1 - Math.Abs(position - index), 0) * Math.PI / 2) : 0).Sum();
+    }
+}
+
 internal sealed class Float32WhooshSweepProvider : WhooshSweepProviderBase
 {
     public Float32WhooshSweepProvider(

@@ -27,3 +27,11 @@ internal sealed class FormatResult
     public int Frames { get; set; }
     public string Details { get; set; } = "";
 }
+
+internal enum Rating
+{
+    Fail,
+    Poor,
+    Ok,
+    Good
+}
