@@ -102,7 +102,7 @@ internal sealed class Pcm16WhooshSweepProvider : WhooshSweepProviderBase
 
     protected override void WriteSample(byte[] buffer, ref int index, float value)
     {
-        var sample = (short)(Math.Clamp(value, -1f, 1f) * 32767f);
+        var sample = (short)(Math.Clamp(value, -1f, 1f) * short.MaxValue);
         var bytes = BitConverter.GetBytes(sample);
         buffer[index++] = bytes[0];
         buffer[index++] = bytes[1];
